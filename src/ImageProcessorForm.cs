@@ -62,6 +62,8 @@ namespace ImageProcessorModule
             side.Controls.AddRange(new Control[] { grid, preview, status, buttons });
 
             Controls.AddRange(new Control[] { panel, side });
+            // A click on the image takes the keyboard from the grid, for the arrow, + and - keys.
+            picture.MouseDown += (s, e) => ok.Focus();
             AcceptButton = ok;
             CancelButton = cancel;
             ClientSize = new Size(900, 600);
@@ -127,7 +129,7 @@ namespace ImageProcessorModule
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
         {
             if (!grid.ContainsFocus)
-                switch (keyData)
+                switch (keyData & Keys.KeyCode)
                 {
                     case Keys.Left: frame.OffsetRectangle(new PointF(-1, 0)); return true;
                     case Keys.Right: frame.OffsetRectangle(new PointF(1, 0)); return true;
