@@ -97,7 +97,7 @@ namespace ImageProcessorModule
             for (var row = 0; row < rows; row++)
                 for (var column = 0; column < columns; column++)
                 {
-                    var gray = (byte)Math.Round(0.299 * data[row, column, 2] + 0.587 * data[row, column, 1] + 0.114 * data[row, column, 0]);
+                    var gray = !grayscale ? (byte)0 : (byte)Math.Round(0.299 * data[row, column, 2] + 0.587 * data[row, column, 1] + 0.114 * data[row, column, 0]);
                     for (var channel = 0; channel < 3; channel++)
                         data[row, column, channel] = table[grayscale ? gray : data[row, column, channel]];
                 }
