@@ -97,9 +97,11 @@ namespace ImageProcessorModule
             for (var row = 0; row < rows; row++)
                 for (var column = 0; column < columns; column++)
                 {
-                    var gray = !grayscale ? (byte)0 : (byte)Math.Round(0.299 * data[row, column, 2] + 0.587 * data[row, column, 1] + 0.114 * data[row, column, 0]);
+                    if (grayscale)
+                        data[row, column, 0] = data[row, column, 1] = data[row, column, 2] =
+                            (byte)Math.Round(0.299 * data[row, column, 2] + 0.587 * data[row, column, 1] + 0.114 * data[row, column, 0]);
                     for (var channel = 0; channel < 3; channel++)
-                        data[row, column, channel] = table[grayscale ? gray : data[row, column, channel]];
+                        data[row, column, channel] = table[data[row, column, channel]];
                 }
 
             var sharpness = settings.Sharpness / 100.0;
