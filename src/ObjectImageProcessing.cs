@@ -31,7 +31,8 @@ namespace ImageProcessorModule
         public Rectangle GetObjectRectangle(Bitmap image)
         {
             // Wraps the bitmap as an Emgu BGR image. BoundingBox.FindObject decides the rectangle.
-            return BoundingBox.FindObject(new Image<Bgr, byte>(image));
+            using (var bgr = new Image<Bgr, byte>(image))
+                return BoundingBox.FindObject(bgr);
         }
     }
 }

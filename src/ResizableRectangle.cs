@@ -161,8 +161,8 @@ namespace ImageProcessorModule
         private void Draw(Graphics g)
         {
             if (!enabled || !visible) return;
-            var pen = new Pen(Color.Yellow);
-            g.DrawRectangle(pen, Rectangle);
+            using (var pen = new Pen(Color.Yellow))
+                g.DrawRectangle(pen, Rectangle);
             // Move and None have no handle, and GetHandleRect gives Rectangle.Empty for them.
             foreach (PosSizableRect p in Enum.GetValues(typeof(PosSizableRect)))
             {
