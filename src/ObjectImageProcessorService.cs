@@ -33,7 +33,7 @@ namespace ImageProcessorModule
         /// </summary>
         public void Configure()
         {
-            ImageProcessor.Configure(CreateAlgorythm());
+            ImageProcessor.Configure(CreateAlgorithm());
         }
 
         public ImageProcessorResult ProcessImage(Bitmap image, string sourceFile, ImageProcessorMode mode, bool isLockedMode)
@@ -41,7 +41,7 @@ namespace ImageProcessorModule
             // Tags are read from the input before processing and put back on the result
             // afterwards, so keep the two calls paired in this order.
             LoadTags(image);
-            var result = ImageProcessor.InstantProcessImage(image, sourceFile, mode, CreateAlgorythm(), isLockedMode);
+            var result = ImageProcessor.InstantProcessImage(image, sourceFile, mode, CreateAlgorithm(), isLockedMode);
             return RestoreTags(result);
         }
 
@@ -51,7 +51,7 @@ namespace ImageProcessorModule
 
             // The processor is disposed at the end of the block, so every value is copied out
             // inside it.
-            using (var processor = new ImageProcessor(image, CreateAlgorythm()))
+            using (var processor = new ImageProcessor(image, CreateAlgorithm()))
             {
                 result.State = processor.NotFound ? FaceDetectionState.NotFound : FaceDetectionState.Found;
                 result.NotFit = processor.NotFit;
@@ -62,7 +62,7 @@ namespace ImageProcessorModule
             return result;
         }
 
-        private static ObjectImageProcessing CreateAlgorythm()
+        private static ObjectImageProcessing CreateAlgorithm()
         {
             return new ObjectImageProcessing();
         }
