@@ -167,8 +167,8 @@ namespace ImageProcessorModule
             foreach (PosSizableRect p in Enum.GetValues(typeof(PosSizableRect)))
             {
                 var r = GetHandleRect(p);
-                g.FillRectangle(System.Drawing.Brushes.Black, r);
-                g.DrawRectangle(System.Drawing.Pens.Yellow, r);
+                g.FillRectangle(Brushes.Black, r);
+                g.DrawRectangle(Pens.Yellow, r);
             }
         }
 
